@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Reflection.Emit;
 using System.Text;
 using Garranix.Data.Schema;
+using Garranix.Data.SqliteClient;
 using Garranix.Data.Util;
 
 namespace Garranix.Data.MySqlClient
@@ -90,7 +91,7 @@ namespace Garranix.Data.MySqlClient
                 il.Emit(OpCodes.Ldloc_0);
                 // Runs only after every column has been assigned, so it sees the fully loaded
                 // object.
-                il.Emit(OpCodes.Call, typeof(IDataObject).GetMethod("AcceptChanges"));
+                il.Emit(OpCodes.Callvirt, typeof(IDataObject).GetMethod("AcceptChanges"));
                 il.Emit(OpCodes.Ldloc_0);
                 il.Emit(OpCodes.Ret);
                 this.MapperCache.Add(typeof(T), dynamicMethod.CreateDelegate(typeof(ToDataObjectDelegate<T>)));

@@ -61,22 +61,20 @@ namespace Garranix.Data.MySqlClient
 
         private void ProcessExpression(Expression expression)
         {
-            // Matching is on the exact runtime type. A node whose type is none of these, and whose
-            // base type is not LambdaExpression, appends nothing and raises no error.
-            Type et = expression.GetType();
-            if (et == typeof(MethodCallExpression))
+            // Matching is on the node class, subclasses included, since the runtime builds
+            // subclasses such as MethodBinaryExpression or PropertyExpression. A node of none of
+            // these classes appends nothing and raises no error.
+            if (expression is MethodCallExpression)
                 this.ProcessMethodCall(expression as MethodCallExpression);
-            else if (et == typeof(BinaryExpression))
+            else if (expression is BinaryExpression)
                 this.ProcessBinary(expression as BinaryExpression);
-            else if (et == typeof(ConstantExpression))
+            else if (expression is ConstantExpression)
                 this.ProcessConstant(expression as ConstantExpression);
-            else if (et == typeof(MemberExpression))
+            else if (expression is MemberExpression)
                 this.ProcessMemberAccess(expression as MemberExpression);
-            else if (et == typeof(UnaryExpression))
+            else if (expression is UnaryExpression)
                 this.ProcessUnary(expression as UnaryExpression);
-            else if (et == typeof(LambdaExpression))
-                this.ProcessLambda(expression as LambdaExpression);
-            else if (et.BaseType == typeof(LambdaExpression))
+            else if (expression is LambdaExpression)
                 this.ProcessLambda(expression as LambdaExpression);
         }
 

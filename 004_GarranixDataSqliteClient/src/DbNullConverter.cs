@@ -59,13 +59,9 @@ namespace Garranix.Data.SqliteClient
             return Misc.IsDbNull<System.Nullable<Guid>>(value, null);
         }
 
-        /// <summary>
-        /// Unlike the other members this returns a plain byte, so the null fallback cannot be a
-        /// byte here and the result rests on Misc.IsDbNull.
-        /// </summary>
-        public static byte ToByte(object value)
+        public static System.Nullable<byte> ToByte(object value)
         {
-            return Misc.IsDbNull<byte>(value, null);
+            return Misc.IsDbNull<System.Nullable<byte>>(value, null);
         }
 
         /// <summary>
