@@ -1,6 +1,5 @@
 using System;
 using System.Text;
-using Ixririo.Base.Data.Implementable;
 using Ixririo.Base.Data;
 using Ixririo.Base.Data.Entities;
 using Garranix.Data;
@@ -9,7 +8,7 @@ using Ixririo.GlobalHandling;
 using Ixririo.Base.Business.Events.Global;
 using System.Security.Cryptography;
 using Ixririo.Authentication;
-using Ixririo.Base.Framework.Crypto;
+using static Ixririo.Base.Framework.Crypto;
 
 namespace Ixririo.Base.Business
 {
@@ -34,7 +33,7 @@ namespace Ixririo.Base.Business
 						UTF8Encoding encoder = new UTF8Encoding();
 						Byte[] hashedDataBytes = MD5ServiceProvider.ComputeHash(encoder.GetBytes(password));
 
-						if (u.Password != hashedDataBytes.ToString())
+						if (u.Password != BitConverter.ToString(hashedDataBytes).Replace("-", "").ToLowerInvariant())
             {
 								e = new UserAuthenticationEventArgs("");
 								e.DataSession = DataSession;
