@@ -1,4 +1,9 @@
+using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
 
 using Garranix.Data.Exceptions;
 
@@ -71,16 +76,29 @@ namespace Garranix.Data.Configuration
             return this.ConfigValues[configName];
         }
 
+        /// <summary>
+        /// Adds the settings of a file that ToXmlFile wrote, each through AddConfiguration.
+        /// </summary>
         public void LoadFromXml(string filename)
         {
+            foreach (XElement setting in XDocument.Load(filename).Root.Elements("Configuration"))
+            {
+                string type = (string)setting.Attribute("Type");
+                object value = type == null ? null : Convert.ChangeType((string)setting.Attribute("Value"), Type.GetType(type), CultureInfo.InvariantCulture);
+                this.AddConfiguration((string)setting.Attribute("Name"), value);
+            }
         }
 
         /// <summary>
-        /// Returns the configuration in xml string
+        /// Returns the configuration in xml string: one Configuration element a setting, with its
+        /// name, its value's type and its value as invariant text (both left out for null).
         /// </summary>
         public string ToXml()
         {
-            return string.Empty;
+            return new XElement("ProviderConfig", this.ConfigValues.Select(item => new XElement("Configuration",
+                new XAttribute("Name", item.Key),
+                item.Value == null ? null : new XAttribute("Type", item.Value.GetType().FullName),
+                item.Value == null ? null : new XAttribute("Value", Convert.ToString(item.Value, CultureInfo.InvariantCulture))))).ToString();
         }
 
         /// <summary>
@@ -89,6 +107,7 @@ namespace Garranix.Data.Configuration
         /// <param name="filename">The filename</param>
         public void ToXmlFile(string filename)
         {
+            File.WriteAllText(filename, this.ToXml());
         }
     }
 }
