@@ -1,0 +1,1 @@
+<%@ Application Inherits="Ixririo.Web.MvcApplication" Language="C#" %>
