@@ -33,12 +33,13 @@ namespace Garranix.Data.Schema
                 string memberName = field.MemberName ?? property.Name;
                 FieldInfo member = type.GetField(memberName, MEMBER_FLAGS);
                 Type memberType = member != null ? member.FieldType : property.PropertyType;
+                Type underlyingType = Nullable.GetUnderlyingType(memberType);
                 m_columns.Add(property.Name, new TypeColumn
                 {
                     Name = field.FieldName ?? property.Name,
                     MemberName = memberName,
-                    Type = Nullable.GetUnderlyingType(memberType) ?? memberType,
-                    IsNullable = Nullable.GetUnderlyingType(memberType) != null,
+                    Type = underlyingType ?? memberType,
+                    IsNullable = underlyingType != null,
                     StructureType = member != null ? TypeColumn.ColumnStructureType.Field : TypeColumn.ColumnStructureType.Property
                 });
             }
