@@ -54,8 +54,7 @@ namespace Garranix.Data.MySqlClient
                 // The connection is opened here and belongs to the returned transaction. It is
                 // only closed by CommitTransaction or RollbackTransaction.
                 MySqlTransaction sqlTransaction = connection.BeginTransaction();
-                Transaction transaction = new Transaction(sqlTransaction);
-                return transaction;
+                return new Transaction(sqlTransaction);
             }
             catch (Exception ex)
             { throw ex; }

@@ -25,7 +25,7 @@ namespace Garranix.Data.SqliteClient
             if (value.GetType() != typeof(int))
                 return Int32.Parse(Misc.IsNull(value, "0").ToString());
             else
-                return (Int32)Misc.IsNull(value,(int)0);
+                return (Int32)Misc.IsNull(value, 0);
         }
 
         public static Int64 ToInt64(object value)

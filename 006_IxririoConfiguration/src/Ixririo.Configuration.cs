@@ -39,7 +39,7 @@ namespace Ixririo.Configuration
 
 			provider = new SqlProvider();
 			ProviderConfig config = new ProviderConfig();
-			config.AddConfiguration("ConnectionString", connectionString);
+			config.AddConfiguration(ProviderConfig.CONNECTION_STRING, connectionString);
 
 			// The configuration is applied before the session is built, so the DataSession always
 			// receives a provider that already holds the connection string.

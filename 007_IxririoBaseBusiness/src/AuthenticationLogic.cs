@@ -50,9 +50,8 @@ namespace Ixririo.Base.Business
 						e.LoginName = loginName;
 						e.Password = password;
 						e.IPAddress = ipAddress;
-						IxririoUser fu = new IxririoUser(u, true);
 						RaiseEvent("authentication_login_success", e);
-						return fu;
+						return new IxririoUser(u, true);
         }
 
     }
