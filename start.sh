@@ -1,13 +1,13 @@
 #!/usr/bin/env bash
 # Starts the back end on http://127.0.0.1:8080/ (PORT to change it): builds what changed, then runs
 # the SQL Server stand-in on 127.0.0.1:1433 with the schema and the SQL files given (your own
-# accounts, say), fastcgi-mono-server4 with 011_IxririoWeb on 127.0.0.1:9000, and nginx in front.
+# accounts, say), fastcgi-mono-server4 with Ixririo.Web on 127.0.0.1:9000, and nginx in front.
 # Ctrl-C, or any of them ending, stops them all.
 # Usage: bash start.sh [accounts.sql ...]
 set -euo pipefail
 root=$(cd "$(dirname "$0")" && pwd)
 port=${PORT:-8080}
-app=$root/011_IxririoWeb
+app=$root/Ixririo.Web
 run=$(mktemp -d)
 
 dotnet build "$app"
@@ -15,7 +15,7 @@ dotnet build "$root/stubs/SqlServer"
 
 trap 'kill $(jobs -p) 2>/dev/null; rm -rf "$run"' EXIT
 trap exit INT TERM
-dotnet "$root/stubs/SqlServer/bin/Debug/net10.0/SqlServer.dll" 1433 "$root/008_IxririoBaseDataEntities/schema.sql" "$@" &
+dotnet "$root/stubs/SqlServer/bin/Debug/net10.0/SqlServer.dll" 1433 "$root/Ixririo.Base.Data.Entities/schema.sql" "$@" &
 fastcgi-mono-server4 /applications=/:"$app" /socket=tcp:127.0.0.1:9000 &
 
 cat > "$run/nginx.conf" <<CONF

@@ -20,7 +20,7 @@ mysql -uroot -e "CREATE DATABASE IF NOT EXISTS garranix_test;
     CREATE USER IF NOT EXISTS 'garranix'@'%' IDENTIFIED BY 'garranix';
     GRANT ALL ON garranix_test.* TO 'garranix'@'%';"
 
-dotnet stubs/SqlServer/bin/Debug/net10.0/SqlServer.dll 14330 008_IxririoBaseDataEntities/schema.sql &
+dotnet stubs/SqlServer/bin/Debug/net10.0/SqlServer.dll 14330 Ixririo.Base.Data.Entities/schema.sql &
 stop="kill $!; $stop"
 until (exec 3<>/dev/tcp/127.0.0.1/14330) 2>/dev/null; do kill -0 $!; sleep 0.2; done
 
