@@ -2,6 +2,7 @@ using System;
 using System.Linq.Expressions;
 using System.Text;
 using System.Linq;
+using System.Globalization;
 using Garranix.Data.Schema;
 
 namespace Garranix.Data.MySqlClient
@@ -91,11 +92,12 @@ namespace Garranix.Data.MySqlClient
         {
             // The source in argument 0 is written first so that "SELECT ... FROM view" comes
             // before the alias and filter. For example, x => x.Id == 5 gives "SELECT <columns>
-            // FROM <view> AS T WHERE (<id column> = 5)".
+            // FROM <view> AS T WHERE (<id column> = 5)". A source that is itself filtered adds this
+            // filter with AND, and Single without a predicate adds none.
             if (expression.Method.DeclaringType == typeof(Queryable) && expression.Method.Name == "Where")
             {
                 this.ProcessExpression(expression.Arguments[0]);
-                this.query.Append(" AS T WHERE ");
+                this.query.Append(expression.Arguments[0] is MethodCallExpression ? " AND " : " AS T WHERE ");
                 var operand = (LambdaExpression)StripQuotes(expression.Arguments[1]);
                 this.ProcessExpression(operand.Body);
                 return expression;
@@ -103,7 +105,8 @@ namespace Garranix.Data.MySqlClient
             else if (expression.Method.DeclaringType == typeof(Queryable) && expression.Method.Name == "Single")
             {
                 this.ProcessExpression(expression.Arguments[0]);
-                this.query.Append(" AS T WHERE ");
+                if (expression.Arguments.Count == 1) return expression;
+                this.query.Append(expression.Arguments[0] is MethodCallExpression ? " AND " : " AS T WHERE ");
                 var operand = (LambdaExpression)StripQuotes(expression.Arguments[1]);
                 this.ProcessExpression(operand.Body);
                 return expression;
@@ -149,6 +152,10 @@ namespace Garranix.Data.MySqlClient
                     throw new NotSupportedException(string.Format("The binary operator '{0}' is not supported", expression.NodeType));
             }
             this.ProcessExpression(expression.Right);
+            // = and <> are never true for NULL, so a comparison with NULL is written with IS.
+            string sql = this.query.ToString();
+            if (sql.EndsWith(" = NULL")) this.query.Replace(" = NULL", " IS NULL", sql.Length - 7, 7);
+            if (sql.EndsWith(" <> NULL")) this.query.Replace(" <> NULL", " IS NOT NULL", sql.Length - 8, 8);
             this.query.Append(")");
             return expression;
         }
@@ -186,6 +193,7 @@ namespace Garranix.Data.MySqlClient
                         // Booleans are written as 1 or 0.
                         this.query.Append(((bool)expression.Value) ? 1 : 0);
                         break;
+                    case TypeCode.Char:
                     case TypeCode.String:
                         this.query.Append("'");
                         this.query.Append(EscapeString(expression.Value));
@@ -195,10 +203,12 @@ namespace Garranix.Data.MySqlClient
                     // written as literals.
                     case TypeCode.Object:
                         throw new NotSupportedException(string.Format("The constant for '{0}' is not supported", expression.Value));
+                    case TypeCode.DateTime:
+                        this.query.Append(string.Format(CultureInfo.InvariantCulture, "'{0:yyyy-MM-ddTHH:mm:ss.fff}'", expression.Value));
+                        break;
                     default:
-                        // Other primitives (numbers, DateTime, char) are appended as their
-                        // ToString text.
-                        this.query.Append(expression.Value);
+                        // Numbers are appended as their invariant-culture text.
+                        this.query.Append(Convert.ToString(expression.Value, CultureInfo.InvariantCulture));
                         break;
                 }
             }
@@ -217,8 +227,8 @@ namespace Garranix.Data.MySqlClient
             }
             // Covers a property of a captured variable, such as local.Prop. The closure field is
             // read first, then the property. The result is inlined as a literal. The outer member
-            // must be a field of a constant and the inner one a property. A null result throws
-            // when GetType is called.
+            // must be a field of a constant and the inner one a property. Values other than strings
+            // are written as constants are, null as NULL.
             if (expression.Expression != null && expression.Expression.NodeType == ExpressionType.MemberAccess)
             {
                 var prop = expression.Member as System.Reflection.PropertyInfo;
@@ -227,32 +237,32 @@ namespace Garranix.Data.MySqlClient
                 var cexp = Mexp.Expression as ConstantExpression;
                 var cValue = field.GetValue(cexp.Value);
                 var value = prop.GetValue(cValue, null);
-                TypeCode typeCode = Type.GetTypeCode(value.GetType());
+                TypeCode typeCode = Type.GetTypeCode(value?.GetType());
                 if (typeCode == TypeCode.String)
                 {
                     this.query.Append(string.Format("'{0}'", EscapeString(value)));
                 }
                 else
                 {
-                    this.query.Append(value);
+                    this.ProcessConstant(Expression.Constant(value));
                 }
                 return expression;
             }
             // A captured local is stored by the C# compiler as a field on a closure object, which
-            // appears here as a constant. Its current value is inlined, and a null value throws.
+            // appears here as a constant. Its current value is inlined, a null value as NULL.
             if (expression.Expression != null && expression.Expression.NodeType == ExpressionType.Constant)
             {
                 var field = expression.Member as System.Reflection.FieldInfo;
                 var cexp = expression.Expression as ConstantExpression;
                 var value = field.GetValue(cexp.Value);
-                TypeCode typeCode = Type.GetTypeCode(value.GetType());
+                TypeCode typeCode = Type.GetTypeCode(value?.GetType());
                 if (typeCode == TypeCode.String)
                 {
                     this.query.Append(string.Format("'{0}'", EscapeString(value)));
                 }
                 else
                 {
-                    this.query.Append(value);
+                    this.ProcessConstant(Expression.Constant(value));
                 }
                 return expression;
             }
@@ -278,14 +288,14 @@ namespace Garranix.Data.MySqlClient
                 // The method runs now, at translation time, not in the database.
                 var cValue = method.Invoke(objvalue, args);
                 var value = prop.GetValue(cValue, null);
-                TypeCode typeCode = Type.GetTypeCode(value.GetType());
+                TypeCode typeCode = Type.GetTypeCode(value?.GetType());
                 if (typeCode == TypeCode.String)
                 {
                     this.query.Append(string.Format("'{0}'", EscapeString(value)));
                 }
                 else
                 {
-                    this.query.Append(value);
+                    this.ProcessConstant(Expression.Constant(value));
                 }
 
                 return expression;

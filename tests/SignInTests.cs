@@ -99,6 +99,7 @@ namespace Backend.Tests
         [Theory]
         [InlineData("dana", "wrong")]
         [InlineData("nobody", "secret")]
+        [InlineData(null, "secret")]
         public void AWrongPasswordOrUnknownNameLeavesTheSessionAsItWas(string loginName, string password)
         {
             object earlier = new object();
