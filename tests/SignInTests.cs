@@ -1,10 +1,15 @@
+using System;
 using System.Collections.Generic;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
 using System.Web;
 using System.Web.Mvc;
 using System.Web.Routing;
 using Ixririo.Authentication;
 using Ixririo.Base.Business.Events.Global;
 using Ixririo.Base.Data.Entities;
+using Ixririo.Base.Framework;
 using Ixririo.GlobalHandling;
 using Ixririo.Web.Controller;
 using Xunit;
@@ -109,6 +114,19 @@ namespace Backend.Tests
             Assert.Equal("failed", received.Key);
             Assert.Equal(loginName, received.Value.LoginName);
             Assert.Equal("192.0.2.7", received.Value.IPAddress);
+        }
+
+        [Fact]
+        public void PasswordsHashAlikeWhenSeveralSignInsHashAtOnce()
+        {
+            byte[] secret = Encoding.UTF8.GetBytes("secret");
+            int wrong = 0;
+            Parallel.For(0, 20000, i =>
+            {
+                if (BitConverter.ToString(Crypto.MD5ServiceProvider.ComputeHash(secret)).Replace("-", "").ToLowerInvariant() != SECRET_HASH)
+                    Interlocked.Increment(ref wrong);
+            });
+            Assert.Equal(0, wrong);
         }
 
         [Fact]
