@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.Concurrent;
 using System.Data.Common;
 using System.Linq;
 using System.Reflection;
 using System.Reflection.Emit;
 using System.Text;
+using System.Threading;
 using Garranix.Data.Schema;
 using Garranix.Data.SqliteClient;
 using Garranix.Data.Util;
@@ -21,18 +23,19 @@ namespace Garranix.Data.MySqlClient
         /// Static, so the cache is shared by all Mapper instances and keyed by the entity type
         /// alone. Both factory methods store under this key and cast what they find to their own
         /// delegate type. A given type must therefore always be requested through the same one.
+        /// Concurrent, since requests on several threads may build mappers at the same time.
         /// </summary>
-        private static Dictionary<Type, Delegate> m_mapperCache;
+        private static ConcurrentDictionary<Type, Delegate> m_mapperCache;
 
         public IProvider Provider { get; set; }
 
-        private Dictionary<Type, Delegate> MapperCache
+        private ConcurrentDictionary<Type, Delegate> MapperCache
         {
             get
             {
                 if(m_mapperCache == null)
                 {
-                    m_mapperCache = new Dictionary<Type, Delegate>();
+                    Interlocked.CompareExchange(ref m_mapperCache, new ConcurrentDictionary<Type, Delegate>(), null);
                 }
                 return m_mapperCache;
             }
@@ -68,7 +71,7 @@ namespace Garranix.Data.MySqlClient
                 this.CreateAssignmentMethods<T>(il);
                 il.Emit(OpCodes.Ldloc_0);
                 il.Emit(OpCodes.Ret);
-                this.MapperCache.Add(typeof(T), dynamicMethod.CreateDelegate(typeof(ToTDelegate<T>)));
+                this.MapperCache[typeof(T)] = dynamicMethod.CreateDelegate(typeof(ToTDelegate<T>));
             }
             return (ToTDelegate<T>)this.MapperCache[typeof(T)];
         }
@@ -94,7 +97,7 @@ namespace Garranix.Data.MySqlClient
                 il.Emit(OpCodes.Callvirt, typeof(IDataObject).GetMethod("AcceptChanges"));
                 il.Emit(OpCodes.Ldloc_0);
                 il.Emit(OpCodes.Ret);
-                this.MapperCache.Add(typeof(T), dynamicMethod.CreateDelegate(typeof(ToDataObjectDelegate<T>)));
+                this.MapperCache[typeof(T)] = dynamicMethod.CreateDelegate(typeof(ToDataObjectDelegate<T>));
             }
             return (ToDataObjectDelegate<T>)this.MapperCache[typeof(T)];
         }
@@ -172,7 +175,7 @@ namespace Garranix.Data.MySqlClient
                     il.Emit(OpCodes.Call, this.CreateConverterMethodInfo("ToDouble"));
                     break;
                 case "GUID":
-                    il.Emit(OpCodes.Call, this.CreateConverterMethodInfo("ToGuid"));
+                    il.Emit(OpCodes.Call, this.CreateConverterMethodInfo("ToGuid", false));
                     break;
                 case "BYTE[]":
                     il.Emit(OpCodes.Call, this.CreateConverterMethodInfo("ToBytes"));

@@ -20,6 +20,8 @@ namespace Backend.Tests
             public string Name { get; set; }
             [DataField(FieldName = "Ratio")]
             public double Ratio { get; set; }
+            [DataField(FieldName = "Key")]
+            public Guid Key { get; set; }
         }
 
         [Fact]
@@ -49,8 +51,10 @@ namespace Backend.Tests
             table.Columns.Add("Total", typeof(int));
             table.Columns.Add("Name", typeof(string));
             table.Columns.Add("Ratio", typeof(float));
-            table.Rows.Add(DBNull.Value, DBNull.Value, DBNull.Value, 0.5f);
-            table.Rows.Add((byte)7, 42, "x", 2f);
+            table.Columns.Add("Key", typeof(Guid));
+            Guid key = Guid.NewGuid();
+            table.Rows.Add(DBNull.Value, DBNull.Value, DBNull.Value, 0.5f, DBNull.Value);
+            table.Rows.Add((byte)7, 42, "x", 2f, key);
             DataTableReader reader = table.CreateDataReader();
             ToTDelegate<Reading> map = new SqlProvider().Mapper.GetTMappingMethod<Reading>();
 
@@ -60,6 +64,7 @@ namespace Backend.Tests
             Assert.Null(empty.Total);
             Assert.Null(empty.Name);
             Assert.Equal(0.5, empty.Ratio);
+            Assert.Equal(Guid.Empty, empty.Key);
 
             reader.Read();
             Reading full = map(reader);
@@ -67,6 +72,7 @@ namespace Backend.Tests
             Assert.Equal(42L, full.Total);
             Assert.Equal("x", full.Name);
             Assert.Equal(2.0, full.Ratio);
+            Assert.Equal(key, full.Key);
         }
     }
 }
